@@ -3,9 +3,8 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using PDF2SQL.DataAccess.cust;
-using PDF2SQL.DataAccess.pdf_import;
-using PDF2SQL.DataAccess.pdf_template;
+using static PDF2SQL.DataAccess.pdf_import;
+using static PDF2SQL.DataAccess.pdf_template;
 using System.Data.Sql;
 
 public class DataAccessLayer
