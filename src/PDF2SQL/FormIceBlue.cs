@@ -38,6 +38,9 @@ namespace PDF2SQL
         private System.Windows.Forms.RichTextBox richTextBox1;
         private System.Windows.Forms.ListBox listBox1;
         private System.Windows.Forms.Button VarLHProcess;
+        private System.Windows.Forms.Button VarLHQuantityProcessButton;
+        private System.Windows.Forms.Button NewProcessButton;
+        private System.Windows.Forms.Button OldProcessButton;
 
         /// <summary>
         /// The data source opens the data access layer and is shown in the title with the user
@@ -830,7 +833,8 @@ namespace PDF2SQL
 
             pdfdoc.Close();
 
-            MessageBox.Show("Scan Complete. " + _row.ToString() + " lines imported.");
+            // _row starts at 1 and grows after each stored line, so one less is the count.
+            MessageBox.Show("Scan Complete. " + (_row - 1).ToString() + " lines imported.");
         }
 
         protected override void Dispose(bool disposing)
@@ -850,6 +854,9 @@ namespace PDF2SQL
             this.richTextBox1 = new System.Windows.Forms.RichTextBox();
             this.listBox1 = new System.Windows.Forms.ListBox();
             this.VarLHProcess = new System.Windows.Forms.Button();
+            this.VarLHQuantityProcessButton = new System.Windows.Forms.Button();
+            this.NewProcessButton = new System.Windows.Forms.Button();
+            this.OldProcessButton = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // textBox1
@@ -909,11 +916,44 @@ namespace PDF2SQL
             this.VarLHProcess.UseVisualStyleBackColor = true;
             this.VarLHProcess.Click += new System.EventHandler(this.ProcessButton_Click);
             // 
+            // VarLHQuantityProcessButton
+            // 
+            this.VarLHQuantityProcessButton.Location = new System.Drawing.Point(602, 700);
+            this.VarLHQuantityProcessButton.Name = "VarLHQuantityProcessButton";
+            this.VarLHQuantityProcessButton.Size = new System.Drawing.Size(90, 23);
+            this.VarLHQuantityProcessButton.TabIndex = 16;
+            this.VarLHQuantityProcessButton.Text = "By Quantity";
+            this.VarLHQuantityProcessButton.UseVisualStyleBackColor = true;
+            this.VarLHQuantityProcessButton.Click += new System.EventHandler(this.VarLHQuantityProcessButton_Click);
+            // 
+            // NewProcessButton
+            // 
+            this.NewProcessButton.Location = new System.Drawing.Point(698, 700);
+            this.NewProcessButton.Name = "NewProcessButton";
+            this.NewProcessButton.Size = new System.Drawing.Size(90, 23);
+            this.NewProcessButton.TabIndex = 17;
+            this.NewProcessButton.Text = "Fixed Spacing";
+            this.NewProcessButton.UseVisualStyleBackColor = true;
+            this.NewProcessButton.Click += new System.EventHandler(this.NewProcessButton_Click);
+            // 
+            // OldProcessButton
+            // 
+            this.OldProcessButton.Location = new System.Drawing.Point(794, 700);
+            this.OldProcessButton.Name = "OldProcessButton";
+            this.OldProcessButton.Size = new System.Drawing.Size(91, 23);
+            this.OldProcessButton.TabIndex = 18;
+            this.OldProcessButton.Text = "Old Mode";
+            this.OldProcessButton.UseVisualStyleBackColor = true;
+            this.OldProcessButton.Click += new System.EventHandler(this.OldProcessButton_Click);
+            // 
             // FormIceBlue
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(913, 715);
+            this.ClientSize = new System.Drawing.Size(913, 735);
+            this.Controls.Add(this.OldProcessButton);
+            this.Controls.Add(this.NewProcessButton);
+            this.Controls.Add(this.VarLHQuantityProcessButton);
             this.Controls.Add(this.VarLHProcess);
             this.Controls.Add(this.listBox1);
             this.Controls.Add(this.richTextBox1);
