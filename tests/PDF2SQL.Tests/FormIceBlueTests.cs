@@ -178,7 +178,6 @@ namespace PDF2SQL.Tests
         [Fact]
         public void ScanPdfAreaReadsARectangleAndNumericAreasLoseSpacesAndLineBreaks()
         {
-            TestDb.AddTemplate("Nova", "scan area", 0);
             var pdf = new Spire.Pdf.PdfDocument();
             pdf.LoadFromFile(Order);
 
