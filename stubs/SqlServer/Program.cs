@@ -57,9 +57,9 @@ class Session(TcpClient client, string dataFolder)
         {
             try
             {
-                byte type;
-                while ((type = ReadMessage()) != 0)
+                while (true)
                 {
+                    byte type = ReadMessage();
                     var output = new BinaryWriter(new MemoryStream(), Encoding.Unicode);
                     switch (type)
                     {
@@ -72,12 +72,13 @@ class Session(TcpClient client, string dataFolder)
                     Send(((MemoryStream)output.BaseStream).ToArray());
                 }
             }
-            catch (Exception e) when (e is not IOException)
+            catch (Exception e)
             {
-                Console.WriteLine(e);
-            }
-            catch (IOException)
-            {
+                // An IOException, end of stream included, only means the client has gone.
+                if (e is not IOException)
+                {
+                    Console.WriteLine(e);
+                }
             }
             finally
             {
@@ -86,41 +87,22 @@ class Session(TcpClient client, string dataFolder)
         }
     }
 
-    /// <summary>Joins the packets of one message up to end of message; 0 when the client has gone.</summary>
+    /// <summary>Joins the packets of one message up to end of message.</summary>
     byte ReadMessage()
     {
         var body = new MemoryStream();
         var header = new byte[8];
         do
         {
-            if (!ReadExactly(header))
-            {
-                return 0;
-            }
+            stream.ReadExactly(header);
             var data = new byte[(header[2] << 8 | header[3]) - 8];
-            if (!ReadExactly(data))
-            {
-                return 0;
-            }
+            stream.ReadExactly(data);
             body.Write(data);
         }
         while ((header[1] & 0x01) == 0);
         msg = body.ToArray();
         pos = 0;
         return header[0];
-    }
-
-    bool ReadExactly(byte[] buffer)
-    {
-        try
-        {
-            stream.ReadExactly(buffer);
-            return true;
-        }
-        catch (EndOfStreamException)
-        {
-            return false;
-        }
     }
 
     /// <summary>Sends a tabular result in packets of at most 4096 bytes.</summary>
