@@ -234,9 +234,7 @@ namespace PDF2SQL
 
                         try
                         {
-                            // The quantity area starts at the line's own top. Only its height
-                            // comes from quantity_y2 - price_y1.
-                            strRowSearch = ScanPdfArea(page, myTemplateRow.quantity_x1, myTemplateRow.quantity_x2, getYDataLocation, getYDataLocation + myTemplateRow.quantity_y2 - myTemplateRow.price_y1, true);
+                            strRowSearch = ScanPdfArea(page, myTemplateRow.quantity_x1, myTemplateRow.quantity_x2, getYDataLocation + myTemplateRow.quantity_y1 - myTemplateRow.price_y1, getYDataLocation + myTemplateRow.quantity_y2 - myTemplateRow.price_y1, true);
                             myImportRow.quantity = (float)System.Convert.ToDouble(System.Text.RegularExpressions.Regex.Replace(strRowSearch, @"[^. 0-9]", ""));
                         }
                         catch

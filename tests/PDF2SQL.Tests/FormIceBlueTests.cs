@@ -67,7 +67,7 @@ namespace PDF2SQL.Tests
         }
 
         /// <summary>Selects the template, sets the path and clicks the mode's button, with dates in day/month order.</summary>
-        static List<DataRow> Import(string buttonName, int template, out string message, out string shown)
+        static List<DataRow> Import(string buttonName, int template, out string message, out string shown, string pdf = null)
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
@@ -78,7 +78,7 @@ namespace PDF2SQL.Tests
                     form.Show();
                     var list = (ListBox)form.Controls["listBox1"];
                     list.SelectedIndex = list.Items.Cast<DataRowView>().ToList().FindIndex(row => (int)row["id"] == template);
-                    form.Controls["textBox1"].Text = Order;
+                    form.Controls["textBox1"].Text = pdf ?? Order;
                     message = ClickClosingDialog((Button)form.Controls[buttonName]);
                     shown = form.Controls["richTextBox1"].Text;
                 }
@@ -132,6 +132,12 @@ namespace PDF2SQL.Tests
             Assert.Contains("AB-100", (string)rows[0]["raw_text"]);
             Assert.EndsWith("Scan Complete. 2 pages imported. 6 order detail lines imported.", shown);
             Assert.Equal("Scan Complete. 2 pages imported. 6 order detail lines imported.", message);
+
+            // Quantities printed 5 mm above their prices are read where the template puts them.
+            string raised = OrderPdf.Write(new[] { (20, 60, "EF-100"), (120, 55, "7"), (150, 60, "4.00"), (20, 70, "EF-200"), (120, 65, "8"), (150, 70, "5.00") });
+            int raisedTemplate = TestDb.AddTemplate("Nova", "quantity above price", 10,
+                ("part_number_", 20, 60, 60, 64), ("quantity_", 120, 150, 55, 59), ("price_", 150, 190, 60, 64));
+            Assert.Equal(new object[] { 7.0, 8.0 }, Column(Import("VarLHProcess", raisedTemplate, out message, out shown, raised), "quantity"));
         }
 
         [Fact]
