@@ -90,10 +90,11 @@ public class DataAccessLayer
 
     public int StoreImportResults(pdf_importRow myRow)
     {
+        SqlCommand cmd = null;
         try
         {
             this.OpenConnection();
-            SqlCommand cmd = new SqlCommand("SP_PDF_SaveImport", this.DbConnection);
+            cmd = new SqlCommand("SP_PDF_SaveImport", this.DbConnection);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.Add("@pdf_template_id", SqlDbType.Int).Value = myRow.pdf_template_id;
             cmd.Parameters.Add("@cust_id", SqlDbType.Int).Value = myRow.cust_id;
@@ -121,6 +122,8 @@ public class DataAccessLayer
         }
         catch
         {
+            this.DbConnection?.Close();
+            cmd?.Dispose();
             // Any failure, including a database error or a null cast of the return value, is
             // reported as id 0, so callers must treat 0 as "not saved".
             return 0;
