@@ -291,12 +291,12 @@ namespace PDF2SQL
             float pheight = (y2 - y1);
             float px_upperleft = (float)(x1 * 2.83465);
             float py_upperleft = (float)(y1 * 2.83465);
-            float pwidth_mm = (float)(pwidth * 2.83465);
-            float pheight_mm = (float)(pheight * 2.83465);
+            float pwidth_points = (float)(pwidth * 2.83465);
+            float pheight_points = (float)(pheight * 2.83465);
 
             PdfTextExtractor pdfTextExtractor = new PdfTextExtractor(thePDF);
             PdfTextExtractOptions options = new PdfTextExtractOptions();
-            options.ExtractArea = new System.Drawing.RectangleF(px_upperleft, py_upperleft, pwidth_mm, pheight_mm);
+            options.ExtractArea = new System.Drawing.RectangleF(px_upperleft, py_upperleft, pwidth_points, pheight_points);
             scaninfo = pdfTextExtractor.ExtractText(options);
 
             // Numeric areas lose every carriage return, line feed and space. A value split across
