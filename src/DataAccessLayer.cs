@@ -28,7 +28,7 @@ public class DataAccessLayer
 
 
     }
-    //Обеспечивает подключение к SQLServer
+    //Provides the connection to SQL Server
     private void OpenConnection()
     {
         //If the connection doesn't exist, make a new one.
@@ -57,8 +57,7 @@ public class DataAccessLayer
                 break;
             default:
                 //This should never happen.
-                Exception e = new Exception("Unhandled connection state of " + this.DbConnection.State.ToString());
-                throw (e);
+                throw new Exception("Unhandled connection state of " + this.DbConnection.State.ToString());
         }
     }
 
