@@ -132,12 +132,6 @@ namespace PDF2SQL
                 richTextBox1.AppendText(Environment.NewLine);
                 richTextBox1.AppendText(Environment.NewLine);
 
-                string[] theRow = myImportRow.raw_text.Split(new string[] { Environment.NewLine },
-                    System.StringSplitOptions.RemoveEmptyEntries);
-
-                string[] theColumn = myImportRow.raw_text.Split(new string[] { " " },
-                    StringSplitOptions.RemoveEmptyEntries);
-
                 myImportRow.reference = ScanPdfArea(page, myTemplateRow.reference_x1, myTemplateRow.reference_x2, myTemplateRow.reference_y1, myTemplateRow.reference_y2);
 
                 try
@@ -253,7 +247,7 @@ namespace PDF2SQL
 
                         // The same row object is refilled and passed again for every line on the
                         // page. The header fields set above are repeated in each stored line.
-                        int stopAddRow = dal.StoreImportResults(myImportRow);
+                        dal.StoreImportResults(myImportRow);
 
                         pageLine += 1;
                         // dataLine keeps counting across pages, so line_num numbers lines through
@@ -373,12 +367,6 @@ namespace PDF2SQL
                 richTextBox1.AppendText(Environment.NewLine);
                 richTextBox1.AppendText(Environment.NewLine);
 
-                string[] theRow = myImportRow.raw_text.Split(new string[] { Environment.NewLine },
-                    System.StringSplitOptions.RemoveEmptyEntries);
-
-                string[] theColumn = myImportRow.raw_text.Split(new string[] { " " },
-                    StringSplitOptions.RemoveEmptyEntries);
-
                 myImportRow.reference = ScanPdfArea(page, myTemplateRow.reference_x1, myTemplateRow.reference_x2, myTemplateRow.reference_y1, myTemplateRow.reference_y2);
 
                 try
@@ -476,7 +464,7 @@ namespace PDF2SQL
                             myImportRow.price = 0;
                         }
 
-                        int stopAddRow = dal.StoreImportResults(myImportRow);
+                        dal.StoreImportResults(myImportRow);
 
                         pageLine += 1;
                         dataLine += 1;
@@ -537,12 +525,6 @@ namespace PDF2SQL
 
                 richTextBox1.AppendText(Environment.NewLine);
                 richTextBox1.AppendText(Environment.NewLine);
-
-                string[] theRow = myImportRow.raw_text.Split(new string[] { Environment.NewLine },
-                    System.StringSplitOptions.RemoveEmptyEntries);
-
-                string[] theColumn = myImportRow.raw_text.Split(new string[] { " " },
-                    StringSplitOptions.RemoveEmptyEntries);
 
                 myImportRow.reference = ScanPdfArea(page, myTemplateRow.reference_x1, myTemplateRow.reference_x2, myTemplateRow.reference_y1, myTemplateRow.reference_y2);
 
@@ -633,7 +615,7 @@ namespace PDF2SQL
                         myImportRow.price = 0;
                     }
 
-                    int stopAddRow = dal.StoreImportResults(myImportRow);
+                    dal.StoreImportResults(myImportRow);
 
                     pageLine += 1;
                     dataLine += 1;
@@ -696,12 +678,6 @@ namespace PDF2SQL
             myImportRow.regex_text = Regex.Replace(myImportRow.raw_text, @"(\s+|@|&|'|\(|\)|<|>|#)", " ");
 
             richTextBox1.Text = myImportRow.regex_text;
-
-            string[] theRow = myImportRow.raw_text.Split(new string[] { Environment.NewLine },
-                System.StringSplitOptions.RemoveEmptyEntries);
-
-            string[] theColumn = myImportRow.raw_text.Split(new string[] { " " },
-                StringSplitOptions.RemoveEmptyEntries);
 
             myImportRow.reference = ScanPdfArea(page, myTemplateRow.reference_x1, myTemplateRow.reference_x2, myTemplateRow.reference_y1, myTemplateRow.reference_y2);
 
@@ -774,7 +750,7 @@ namespace PDF2SQL
 
                 myImportRow.line_num = _row;
 
-                int stopaddrow = dal.StoreImportResults(myImportRow);
+                dal.StoreImportResults(myImportRow);
 
                 //now check if there's multiple lines
                 string strnext = ScanPdfArea(page, myTemplateRow.part_number_x1, myTemplateRow.part_number_x2, myTemplateRow.part_number_y1 + myTemplateRow.shift_detail_line, myTemplateRow.part_number_y2 + myTemplateRow.shift_detail_line, false);
@@ -810,7 +786,7 @@ namespace PDF2SQL
                         myImportRow.price = 0;
                     }
 
-                    stopaddrow = dal.StoreImportResults(myImportRow);
+                    dal.StoreImportResults(myImportRow);
 
                     _rownum += 1;
                     _row += 1;
